@@ -25,10 +25,18 @@ public class JobTests : IDisposable
     private WebApplication server;
     private GameObject canvas;
 
-    private Transform Play(JsonNode state)
+    /// <summary>
+    /// Starts the game server stand-in on the state, on a free loopback port, and gives its URL.
+    /// </summary>
+    private string Serve(JsonNode state)
     {
         server = GameServer.Start(state, "--urls", "http://127.0.0.1:0");
-        canvas = Scene.Build("0", server.Urls.First());
+        return server.Urls.First();
+    }
+
+    private Transform Play(JsonNode state)
+    {
+        canvas = Scene.Build("0", Serve(state));
         return canvas.transform;
     }
 
@@ -65,8 +73,8 @@ public class JobTests : IDisposable
     [Fact]
     public void StartUpSettingsChooseThePlayerAndTheServer()
     {
-        server = GameServer.Start(JsonNode.Parse("""{"info": {"currentPlayer": 1}, "hands": {"1": "7"}}"""), "--urls", "http://127.0.0.1:0");
-        var start = new ProcessStartInfo("dotnet", [typeof(Scene).Assembly.Location, "-playerID", "1", "-backendURL", server.Urls.First()])
+        var url = Serve(JsonNode.Parse("""{"info": {"currentPlayer": 1}, "hands": {"1": "7"}}"""));
+        var start = new ProcessStartInfo("dotnet", [typeof(Scene).Assembly.Location, "-playerID", "1", "-backendURL", url])
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,

@@ -23,11 +23,11 @@ public static class GameServer
         builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
         var app = builder.Build();
         var info = state["info"];
-        Map(app, state, "/player_info", form => info.DeepClone());
-        Map(app, state, "/my_turn", form => info["currentPlayer"].ToString() == form["id"]);
-        Map(app, state, "/hand_view", form => (string)state["hands"]?[form["id"].ToString()] ?? "");
-        Map(app, state, "/valid_moves", form => (string)state["validMoves"]?[form["id"].ToString()] ?? "");
-        Map(app, state, "/chosen_move", form =>
+        Map("/player_info", form => info.DeepClone());
+        Map("/my_turn", form => info["currentPlayer"].ToString() == form["id"]);
+        Map("/hand_view", form => (string)state["hands"]?[form["id"].ToString()] ?? "");
+        Map("/valid_moves", form => (string)state["validMoves"]?[form["id"].ToString()] ?? "");
+        Map("/chosen_move", form =>
         {
             Console.WriteLine($"player {form["id"]} chose move {form["data"]}");
             info["currentPlayer"] = ((int)info["currentPlayer"] + 1) % info["players"].AsArray().Count;
@@ -35,18 +35,16 @@ public static class GameServer
         });
         app.Start();
         return app;
-    }
 
-    /// <summary>
-    /// Every endpoint is a POST whose form names the player in `id`, answered as {"data": ...}.
-    /// </summary>
-    private static void Map(WebApplication app, JsonNode state, string path, Func<IFormCollection, JsonNode> answer)
-    {
-        app.MapPost(path, async (HttpRequest request) =>
+        // Every endpoint is a POST whose form names the player in `id`, answered as {"data": ...}.
+        void Map(string path, Func<IFormCollection, JsonNode> answer)
         {
-            var form = await request.ReadFormAsync();
-            lock (state)
-                return Results.Text(new JsonObject { ["data"] = answer(form) }.ToJsonString(), "application/json");
-        });
+            app.MapPost(path, async (HttpRequest request) =>
+            {
+                var form = await request.ReadFormAsync();
+                lock (state)
+                    return Results.Text(new JsonObject { ["data"] = answer(form) }.ToJsonString(), "application/json");
+            });
+        }
     }
 }
