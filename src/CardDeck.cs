@@ -102,7 +102,7 @@ public class CardDeck : MonoBehaviour
             return 198;
 
         // Single
-        if ((groups.Count == 1 && groups[0].Key != 12) || (groups.Count == 2 && groups[1].Key == 12))
+        if (groups[0].Key != 0 && ((groups.Count == 1 && groups[0].Key != 12) || (groups.Count == 2 && groups[1].Key == 12)))
         {
             int base_number = groups[0].Key;
             int chilli_count = groups.Count == 1 ? 0 : Mathf.Min(groups[1].Count(), 2);

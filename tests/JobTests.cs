@@ -211,6 +211,7 @@ public class JobTests : IDisposable
     [InlineData(15, 3, 3, 3, 3, 3)]
     [InlineData(5, 2, 12, 12, 12)]
     [InlineData(-1, 3, 5)]
+    [InlineData(-1, 0, 12)]
     public void MoveCodesCapCountAndChilliesAndRejectMixes(int code, params int[] values)
     {
         canvas = new GameObject("Deck");
