@@ -122,13 +122,13 @@ public class GameEffect : MonoBehaviour
         }
 
         // Check duration
-        var t1_cnts = img_targets.ConvertAll(e => e.segments.Count);
+        var img_cnts = img_targets.ConvertAll(e => e.segments.Count);
         // Max throws on an empty list, hence the guard for empty target lists.
-        var t1_cnt = t1_cnts.Count > 0 ? t1_cnts.Max() : 0;
-        var t2_cnts = txt_targets.ConvertAll(e => e.segments.Count);
-        var t2_cnt = t2_cnts.Count > 0 ? t2_cnts.Max() : 0;
+        var img_cnt = img_cnts.Count > 0 ? img_cnts.Max() : 0;
+        var txt_cnts = txt_targets.ConvertAll(e => e.segments.Count);
+        var txt_cnt = txt_cnts.Count > 0 ? txt_cnts.Max() : 0;
         // The object is destroyed only when every target has run out of segments.
-        if ((t1_cnt + t2_cnt) == 0)
+        if ((img_cnt + txt_cnt) == 0)
             Destroy(gameObject);
     }
 }
