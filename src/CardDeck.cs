@@ -180,9 +180,9 @@ public class CardDeck : MonoBehaviour
         {
             if (!myTurn)
             {
-                WWWForm form1 = new WWWForm();
-                form1.AddField("id", master.playerID);
-                using (UnityWebRequest www = UnityWebRequest.Post(master.backendURL + "/my_turn", form1))
+                WWWForm form = new WWWForm();
+                form.AddField("id", master.playerID);
+                using (UnityWebRequest www = UnityWebRequest.Post(master.backendURL + "/my_turn", form))
                 {
                     yield return www.SendWebRequest();
 
