@@ -9,8 +9,8 @@ using UnityEngine.EventSystems;
 public class CardScript : MonoBehaviour
 {
     public int value;
-    public Color on = new Color(0f, 1f, 0f, 1f);
-    public Color off = new Color(1f, 1f, 1f, 1f);
+    public Color on = Color.green;
+    public Color off = Color.white;
     public bool selected;
     public float increaseRate = 1.2f;
     private Image img;
