@@ -75,7 +75,6 @@ public class GameMaster : MonoBehaviour
         if (data.HasKey("players"))
             foreach (KeyValuePair<string, JSONNode> child in data["players"].AsArray)
             {
-                // These are strings with quotes, so need to strip the quotes off
                 var name = child.Value.ToString();
                 // SimpleJSON's ToString keeps the quotes around string values, so they are cut off
                 // here.
